@@ -3,11 +3,6 @@ using System;
 using System.Collections.Generic;
 using Random = UnityEngine.Random;
 
-public enum GameState
-{
-    Title, Playing, Dead, GameOver,LevelLoad,Paused,Spawning
-}
-
 public class GameManager : MonoBehaviour
 {
     private delegate void GameEventDelegate(LevelAwareBehaviour obj);

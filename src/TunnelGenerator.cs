@@ -128,8 +128,8 @@ class TunnelGenerator : LevelAwareBehaviour {
         if (this.stepsRemaining <= 0) {
             // The int overload of Random.Range gives a run of 5 to 14 segments.
             this.stepsRemaining = (int)Mathf.Floor(UnityEngine.Random.Range(5, 15));
-            // The int overload gives only -1 or 0, so the tunnel bends left or goes straight.
-            this.stepDelta = UnityEngine.Random.Range(-1, 1);
+            // The float overload gives a yaw of -1 to 1 degrees a segment, so the tunnel bends either way.
+            this.stepDelta = UnityEngine.Random.Range(-1f, 1f);
             this.stepPhi = 0;
         }
 
