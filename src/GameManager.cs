@@ -115,6 +115,8 @@ public class GameManager : MonoBehaviour
             RankScore(score);
             // Resets to zero so the HUD never shows negative lives.
             lives = 0;
+            // Level 0 runs the endless title tunnel behind the game-over screen, so no level end restarts play.
+            level = 0;
             state = GameState.GameOver;
             DispatchEvent("OnGameOver");
         }

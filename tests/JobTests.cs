@@ -191,6 +191,7 @@ public class JobTests : SceneTest
     public void LosingTheLastLifeEndsTheGameAndRanksTheScoreForTheNextRun()
     {
         Quiet();
+        Tunnel.levels[0].levelLength = 40;
         Play();
         GameManager.score = 1234;
         for (var lives = 3; lives >= 0; lives--)
@@ -203,8 +204,9 @@ public class JobTests : SceneTest
             Engine.Run(250);
         }
 
+        Engine.Run(600);
         Assert.Equal(GameState.GameOver, GameManager.state);
-        Assert.Contains("1:    1234", GUI.texts);
+        Assert.Equal(new[] { "1:    1234" }, GUI.texts.Where(t => t.Contains(":")));
         NewRun();
         Assert.Contains("1:    1234", GUI.texts);
     }
