@@ -76,20 +76,9 @@ namespace UnityEngine
 
     public class Behaviour : Component
     {
-        bool on = true;
+        public bool enabled = true;
 
-        public bool enabled
-        {
-            get { return on; }
-            set
-            {
-                if (on != value && gameObject.inScene && this is MonoBehaviour b)
-                    Engine.Call(b, value ? "OnEnable" : "OnDisable");
-                on = value;
-            }
-        }
-
-        public bool isActiveAndEnabled { get { return on && gameObject.inScene; } }
+        public bool isActiveAndEnabled { get { return enabled && gameObject.inScene; } }
     }
 
     public class MonoBehaviour : Behaviour
@@ -175,15 +164,14 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         public Color backgroundColor;
-        public float fieldOfView = 60;
 
         public static Camera main { get { return GameObject.FindWithTag("MainCamera")?.GetComponent<Camera>(); } }
 
         public int pixelWidth { get { return Screen.width; } }
         public int pixelHeight { get { return Screen.height; } }
 
-        // Half the view's height and width one unit in front of the camera.
-        float halfHeight { get { return MathF.Tan(fieldOfView * Mathf.Deg2Rad / 2); } }
+        // Half the view's height and width one unit in front of the camera, for a 60 degree field of view.
+        float halfHeight { get { return MathF.Tan(30 * Mathf.Deg2Rad); } }
         float halfWidth { get { return halfHeight * pixelWidth / pixelHeight; } }
 
         public Vector3 WorldToScreenPoint(Vector3 position)
