@@ -1,11 +1,10 @@
-using UnityEngines = UnityEngine;
 using UnityEngine;
 
 /// <summary>
 /// Runs in edit mode so the generated ship mesh shows in the editor.
 /// </summary>
 [UnityEngine.ExecuteInEditMode]
-public class ShipBehaviour : UnityEngines.MonoBehaviour {
+public class ShipBehaviour : MonoBehaviour {
 	public Ship ship = new Ship();
  
     /// <summary>
@@ -64,7 +63,7 @@ public class ShipBehaviour : UnityEngines.MonoBehaviour {
 
         /*  Reverse-transform the enemy position with the camera's matrix, and if
             the z axis is negative (i. e. "behind" the camera), then destroy this object. */
-        var camMatrix = UnityEngines.Camera.main.transform.worldToLocalMatrix;
+        var camMatrix = Camera.main.transform.worldToLocalMatrix;
         var relative = camMatrix.MultiplyPoint3x4 (gameObject.transform.position);
         // The 5-unit margin lets objects pass slightly behind the camera before they are removed.
         if (relative.z < -5) {
