@@ -162,14 +162,13 @@ public class GameManager : MonoBehaviour
         {
             high[i] = PlayerPrefs.GetInt("score " + i, -1);
         }
-        int value = newScore;
         // Scores of zero or less are never saved.
-        if (value > 0)
+        if (newScore > 0)
         {
             // Replaces the lowest slot only when beaten, then one bubble pass moves it up; this
             // works because the stored table is already sorted descending.
-            if (value > high[9])
-                high[9] = value;
+            if (newScore > high[9])
+                high[9] = newScore;
             for (var i = 8; i >= 0; i--)
             {
                 if (high[i + 1] > high[i])

@@ -9,9 +9,8 @@ public class GeneralFunctions : MonoBehaviour
 		if (Mathf.Abs(current - target) < deadZone)
 			return target;
 		
-		float dT = Time.deltaTime;
 		// Scales to a 60 fps frame count so the decay is frame-rate independent.
-		float dRate = dT * 60;
+		float dRate = Time.deltaTime * 60;
 		
 		// Halves the gap each rate frames: rate 1 at 60 fps halves the distance every frame.
 		return (current - target) * Mathf.Pow(.5f, rate * dRate) + target;

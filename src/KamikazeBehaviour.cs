@@ -26,12 +26,7 @@ class KamikazeBehaviour : MonoBehaviour
             var rigidBody = gameObject.GetComponent<Rigidbody>();
             var railForward = n.forward;
             var targetPosition = player.transform.position + player.transform.forward * leadingRange;
-            // Only the z of the rail-projected points is taken; target and position are not read
-            // below.
-            var target = Vector3.Project(targetPosition, railForward).z;
-            var position = Vector3.Project(gameObject.transform.position, railForward).z;
 
-            Vector3 advance = (targetPosition - gameObject.transform.position).normalized;
             float rate = homingPower * Time.deltaTime;
             float angle = Vector3.Angle(railForward, gameObject.transform.forward);
             if (angle > 360)

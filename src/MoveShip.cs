@@ -165,7 +165,6 @@ public class MoveShip : LevelAwareBehaviour
 		// converting back to world space.
 		deviceScreenPos.x = Mathf.Clamp(deviceScreenPos.x, 0, Camera.main.pixelWidth);
 
-		float performance = deviceScreenPos.x / Camera.main.pixelWidth;
 		deviceScreenPos.y = Mathf.Clamp(deviceScreenPos.y, 0, Camera.main.pixelHeight);
 		shipPositioner.transform.position = Camera.main.ScreenToWorldPoint(deviceScreenPos);
 		
@@ -178,8 +177,6 @@ public class MoveShip : LevelAwareBehaviour
         var sy = Mathf.LerpAngle(-tilt.y, tilt.y, rx);
         var sz = Mathf.LerpAngle(-tilt.z, tilt.z, rx);
 
-		//Apply different rotation scheme to see if it makes it feel more dynamic
-        var shipTilt = Mathf.LerpAngle(-10, 10, performance);
         shipModel.localEulerAngles = new Vector3(sx, sy, sz);
 
         fireCooldown -= Time.deltaTime;
@@ -188,7 +185,7 @@ public class MoveShip : LevelAwareBehaviour
             // 0.075s between shots: a 3 shot burst takes about 0.15s.
             fireCooldown = .075f;
             shots--;
-            GameObject fired = (GameObject)Instantiate(bulletPrefab, 
+            GameObject fired = Instantiate(bulletPrefab, 
                 shipPositioner.position + shipModel.transform.forward * (2 + bulletPrefab.transform.localScale.z), 
                 shipModel.rotation);
             GameManager.PlaySound(fireSound);

@@ -37,7 +37,7 @@ public class ShooterBehaviour : MonoBehaviour
             fireCooldown = firingFrequency;
             for (var i = 0; i < salvoSize; i++)
             {
-                var fired = (GameObject)Instantiate(bullet, gameObject.transform.position + gameObject.transform.forward * 2, gameObject.transform.rotation);
+                var fired = Instantiate(bullet, gameObject.transform.position + gameObject.transform.forward * 2, gameObject.transform.rotation);
                 // Splitting damage across the salvo keeps its total equal to one bullet: salvoSize
                 // 4 gives each a quarter.
                 fired.GetComponent<ShipBehaviour>().damageHP /= salvoSize;

@@ -127,7 +127,7 @@ class TunnelGenerator : LevelAwareBehaviour {
 
         if (this.stepsRemaining <= 0) {
             // The int overload of Random.Range gives a run of 5 to 14 segments.
-            this.stepsRemaining = (int)Mathf.Floor(UnityEngine.Random.Range(5, 15));
+            this.stepsRemaining = UnityEngine.Random.Range(5, 15);
             // The float overload gives a yaw of -1 to 1 degrees a segment, so the tunnel bends either way.
             this.stepDelta = UnityEngine.Random.Range(-1f, 1f);
             this.stepPhi = 0;
