@@ -69,9 +69,9 @@ public class GameManager : MonoBehaviour
         // Three sound channels; PlaySound channel must be 0 to 2.
         for (var i = 0; i < 3; i++)
         {
-            var clip = new GameObject();
-            clip.transform.parent = gameObject.transform;
-            audioSource.Add(clip.AddComponent<AudioSource>());
+            var channel = new GameObject();
+            channel.transform.parent = gameObject.transform;
+            audioSource.Add(channel.AddComponent<AudioSource>());
         }
         var o = new GameObject();
         o.transform.parent = gameObject.transform;
@@ -295,10 +295,10 @@ public class GameManager : MonoBehaviour
             DrawLabel(text, "HIGH SCORES", .01f, .02f, .33f, .96f);
             for (var i = 0; i < 10; i++)
             {
-                var y = PlayerPrefs.GetInt("score " + i, -1);
-                if (y < 0) continue;
+                var highScore = PlayerPrefs.GetInt("score " + i, -1);
+                if (highScore < 0) continue;
 
-                DrawLabel(scoreText, ""+ (i + 1) + ":    " + y,
+                DrawLabel(scoreText, ""+ (i + 1) + ":    " + highScore,
                     .02f,
                     .02f + .085f * (i + 1),
                     .31f,

@@ -111,13 +111,13 @@ public class MoveShip : LevelAwareBehaviour
         
         float h = Input.GetAxis("Horizontal");
         float v = Input.GetAxis("Vertical");
-        bool b = Input.GetButton("Fire1");
+        bool fireHeld = Input.GetButton("Fire1");
         if (Input.GetButtonDown("Fire1"))
             shots = 3;
 
-        var shooting = b && fireCooldown <= 0;
+        var shooting = fireHeld && fireCooldown <= 0;
         // Healing only while playing, not firing, off cooldown and done blinking.
-        var reloading = GameManager.state == GameState.Playing && !b && fireCooldown <= 0 && blinkTimer<=0;
+        var reloading = GameManager.state == GameState.Playing && !fireHeld && fireCooldown <= 0 && blinkTimer<=0;
 
         if (inverted)
             v = -v;

@@ -38,8 +38,8 @@ public class ShipBehaviour : MonoBehaviour {
     public void Update() {
         if (gameObject.tag == "Player") {
             // Holding "p" drains one HP per frame on the player.
-            var probablyNotImprov = Input.GetKey("p");
-            if (probablyNotImprov) {
+            var drainKeyHeld = Input.GetKey("p");
+            if (drainKeyHeld) {
                 this.currentHP -= 1;
                 GameManager.instance.SetHealth (this.currentHP / this.maxHP);
             }
@@ -106,12 +106,12 @@ public class ShipBehaviour : MonoBehaviour {
             this.currentHP -= otherShip.damageHP;
 
             if (gameObject.tag == "Player") {
-                var ship = GameObject.FindWithTag ("Rail").GetComponent<MoveShip> ();
+                var mover = GameObject.FindWithTag ("Rail").GetComponent<MoveShip> ();
 
                 // A hit is ignored outside Playing, without a rail mover, or while blinking after
                 // respawn.
-                if (GameManager.state != GameState.Playing || ship == null || ship.blinkTimer > 0) {
-                    if (ship != null && ship.blinkTimer > 0) {
+                if (GameManager.state != GameState.Playing || mover == null || mover.blinkTimer > 0) {
+                    if (mover != null && mover.blinkTimer > 0) {
                         // HACK: Undo the bullet damage we did to the ship.
                         this.currentHP += otherShip.damageHP;
                     }
@@ -123,7 +123,7 @@ public class ShipBehaviour : MonoBehaviour {
                 GameObject boom = null;
                 if (this.currentHP <= 0) {
                     // A fatal hit parents the explosion to the rail so it travels with the camera.
-                    boom = Instantiate (explosion, ship.transform);
+                    boom = Instantiate (explosion, mover.transform);
                     GameManager.PlaySound (this.destroySound, 0, 1);
 
                     GameManager.instance.LoseLife ();

@@ -90,25 +90,25 @@ class TunnelGenerator : LevelAwareBehaviour {
     /// Weighted random pick among spawners whose range covers the rail index; returns null if none
     /// match or all weights are zero.
     /// </summary>
-    EnemySpawner PickSpawner(int range) {
+    EnemySpawner PickSpawner(int railIndex) {
         var viable = new List<EnemySpawner>();
         var totalWeight = 0f;
 
-        foreach (var i in spawners) {
-            if (i.minRange <= range && i.maxRange >= range) {
-                totalWeight += i.weight;
-                viable.Add(i);
+        foreach (var spawner in spawners) {
+            if (spawner.minRange <= railIndex && spawner.maxRange >= railIndex) {
+                totalWeight += spawner.weight;
+                viable.Add(spawner);
             }
         }
 
         var choice = UnityEngine.Random.Range(0, totalWeight);
 
-        foreach (var i in viable) {
-            choice -= i.weight;
+        foreach (var spawner in viable) {
+            choice -= spawner.weight;
             // With weights 1 and 3 and a roll of 2.5, the first leaves 1.5 and the second brings
             // it to -1.5, so the second is chosen.
             if (choice <= 0) {
-                return i;
+                return spawner;
             }
         }
 
@@ -250,8 +250,8 @@ class TunnelGenerator : LevelAwareBehaviour {
         this.tracker.position = Vector3.Lerp (rail [segmentIndex].position, rail [segmentIndex + 1].position, segmentPosition);
 
         var forward = rail[segmentIndex].position + rail[segmentIndex].forward;
-        var lastForward = rail[segmentIndex + 1].position + rail[segmentIndex + 1].forward;
-        var facing = Vector3.Lerp (forward, lastForward, segmentPosition);
+        var nextForward = rail[segmentIndex + 1].position + rail[segmentIndex + 1].forward;
+        var facing = Vector3.Lerp (forward, nextForward, segmentPosition);
         this.tracker.LookAt (facing);
 
         // Only the drawDistance segments ahead are drawn, on layer 11.
@@ -269,9 +269,9 @@ class TunnelGenerator : LevelAwareBehaviour {
                 // Squaring makes the fade to the portal color start slowly and then speed up.
                 e *= e;
 
-                var dist = Color.Lerp (fogColor, portalColor, e);
-                RenderSettings.fogColor = dist;
-                this.bgCamera.backgroundColor = dist;
+                var color = Color.Lerp (fogColor, portalColor, e);
+                RenderSettings.fogColor = color;
+                this.bgCamera.backgroundColor = color;
             }
         }
     }
@@ -304,9 +304,9 @@ class TunnelGenerator : LevelAwareBehaviour {
 
     public override void OnLevelStart() {
         // Clears all enemies, bullets and pickups left over from the last level.
-        foreach (var q in new String[] { "Enemy", "Bullet", "Powerup" }) {
-            foreach (var enemy in GameObject.FindGameObjectsWithTag (q)) {
-                Destroy (enemy);
+        foreach (var tagName in new String[] { "Enemy", "Bullet", "Powerup" }) {
+            foreach (var leftover in GameObject.FindGameObjectsWithTag (tagName)) {
+                Destroy (leftover);
             }
         }
 
