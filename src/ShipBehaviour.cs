@@ -111,10 +111,8 @@ public class ShipBehaviour : MonoBehaviour {
                 // A hit is ignored outside Playing, without a rail mover, or while blinking after
                 // respawn.
                 if (GameManager.state != GameState.Playing || mover == null || mover.blinkTimer > 0) {
-                    if (mover != null && mover.blinkTimer > 0) {
-                        // HACK: Undo the bullet damage we did to the ship.
-                        this.currentHP += otherShip.damageHP;
-                    }
+                    // HACK: Undo the bullet damage we did to the ship.
+                    this.currentHP += otherShip.damageHP;
                     return;
                 }
 

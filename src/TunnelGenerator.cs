@@ -107,7 +107,7 @@ class TunnelGenerator : LevelAwareBehaviour {
             choice -= spawner.weight;
             // With weights 1 and 3 and a roll of 2.5, the first leaves 1.5 and the second brings
             // it to -1.5, so the second is chosen.
-            if (choice <= 0) {
+            if (choice <= 0 && spawner.weight > 0) {
                 return spawner;
             }
         }
@@ -262,8 +262,8 @@ class TunnelGenerator : LevelAwareBehaviour {
         if (0 < GameManager.level) {
             if (rail.Count >= this.totalCount) {
                 // e rises from 0 to 1 over the last drawDistance segments; with drawDistance 10
-                // and totalCount 2000, index 1994.5 gives 0.45.
-                var e = (this.segmentIndex - this.totalCount + this.drawDistance - 1 + this.segmentPosition) / this.drawDistance;
+                // and totalCount 2000, index 1994.5 gives 0.55.
+                var e = (this.segmentIndex - this.totalCount + this.drawDistance + 1 + this.segmentPosition) / this.drawDistance;
                 GameManager.instance.musicSource.volume = 0.4f * (1 - e);
 
                 // Squaring makes the fade to the portal color start slowly and then speed up.
@@ -338,7 +338,10 @@ class TunnelGenerator : LevelAwareBehaviour {
         this.bgCamera.backgroundColor = this.fogColor;
 
         segmentIndex = 0;
-        // The old rail is dropped without destroying its meshes.
+        // The old rail's meshes are destroyed with it.
+        foreach (var node in rail) {
+            Destroy (node.mesh);
+        }
         rail = new List<Node> ();
 
         // Reset ourselves.

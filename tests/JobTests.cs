@@ -170,6 +170,9 @@ public class JobTests : SceneTest
     public void EnemyBulletsAndRammersHurtWithARedFlashButNotWhileBlinking()
     {
         Quiet();
+        Object.Instantiate(Shooter.GetComponent<ShooterBehaviour>().bullet, Player.transform.position, Quaternion.identity);
+        Engine.Run(2);
+        Assert.Equal(Player.maxHP, Player.currentHP);
         Play();
         Object.Instantiate(Shooter.GetComponent<ShooterBehaviour>().bullet, Player.transform.position, Quaternion.identity);
         Engine.Run(2);

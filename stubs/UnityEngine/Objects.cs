@@ -12,8 +12,8 @@ namespace UnityEngine
         // A destroyed Object tests false.
         public static implicit operator bool(Object o) { return o != null && !o.destroyed; }
 
-        // Takes effect at the end of the frame.
-        public static void Destroy(Object obj) { Engine.doomed.Add(obj); }
+        // Takes effect at the end of the frame; null is let be.
+        public static void Destroy(Object obj) { if (obj != null) Engine.doomed.Add(obj); }
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
